@@ -37,10 +37,10 @@ namespace LANNOLIX.NetworkSystem
 				return rhs.priority.CompareTo(lhs.priority);
 			});
 
-			// Waits only while every slot is busy and this worker is not at the front of the
-			// queue.
+			// Waits while every slot is busy or this worker is not at the front of the queue, so
+			// RemoveAt(0) below removes this very worker.
 			while (workersActive.Count >= maxActiveWorkers
-				&& workersQueue[0] != worker)
+				|| workersQueue[0] != worker)
 			{
 				yield return null;
 			}

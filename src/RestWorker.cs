@@ -38,7 +38,7 @@ namespace LANNOLIX.NetworkSystem
 			this.data = data;
 			CreateWebRequest();
 			SetOnCompleteCommand(wwwHandler);
-			this.wwwProgress = null;
+			this.wwwProgress = wwwProgress;
 
 			// Sets both Content-Type and Accept to application/x-fb on the request built here.
 			if (sendingFlat)
@@ -55,7 +55,7 @@ namespace LANNOLIX.NetworkSystem
 			CreateWebRequest();
 			SetOnCompleteCommand(wwwHandler);
 			this.onMonitorFullCommand = onMonitorFullCommand;
-			this.wwwProgress = null;
+			this.wwwProgress = wwwProgress;
 
 			if (sendingFlat)
 			{
