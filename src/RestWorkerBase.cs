@@ -232,11 +232,29 @@ namespace LANNOLIX.NetworkSystem
 				if (retry < (maxRetry - 1))
 				{
 					// A UnityWebRequest can be sent only once, so each retry disposes the old
-					// request and builds a new one through CreateWebRequest.
+					// request and builds a new one through CreateWebRequest, with the old one's
+					// timeout and flat-data headers.
 					yield return new WaitForSeconds((1f * retry) + .5f);
+					// A worker canceled in flight or during the wait sends no retry.
+					if (cancelRest)
+					{
+						break;
+					}
+					int timeout = www.timeout;
+					string contentType = www.GetRequestHeader("Content-Type");
+					string accept = www.GetRequestHeader("Accept");
                     www.Dispose();
                     www = null;
                     CreateWebRequest();
+					www.timeout = timeout;
+					if (!string.IsNullOrEmpty(contentType))
+					{
+						www.SetRequestHeader("Content-Type", contentType);
+					}
+					if (!string.IsNullOrEmpty(accept))
+					{
+						www.SetRequestHeader("Accept", accept);
+					}
                 }
 			}
 

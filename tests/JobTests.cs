@@ -39,12 +39,14 @@ namespace LANNOLIX.NetworkSystem.Tests
 		public void FailedRequestIsTriedThreeTimesThenWarned()
 		{
 			string status = null;
-			RestWorker worker = new RestWorker(root + "404", Handled(w => status = w.GetResponseStatus()), null, false);
+			RestWorker worker = new RestWorker(root + "404", Handled(w => status = w.GetResponseStatus() + w.Timeout), null, true);
+			worker.Timeout = 5;
 			Queue(new RestHandler(), worker);
 			RunUntil(() => status != null);
 
 			Assert.False(worker.WasSuccessful());
-			Assert.Equal("Response code = 404\nFail\n\n", status);
+			Assert.Equal("Response code = 404\nFail\n\n5", status);
+			Assert.Equal(3, requests.Count(r => r == "GET 404 application/x-fb application/x-fb"));
 			Assert.Contains("Warning: <color=cyan>Error with UnityWebRequest to: " + root + "404", log);
 			List<RestRequestData> records = new List<RestRequestData>();
 			RestMonitor.Instance.GetRequests(records);
@@ -61,21 +63,26 @@ namespace LANNOLIX.NetworkSystem.Tests
 			int handled = 0;
 			RestWorker early = new RestWorker(root + "early", Handled(w => handled++), null, false);
 			RestWorker late = new RestWorker(root + "slow", Handled(w => handled++), null, false);
+			RestWorker waiting = new RestWorker(root + "404", Handled(w => handled++), null, false);
 			early.Cancel();
-			RestHandler handler = new RestHandler(2);
+			RestHandler handler = new RestHandler(3);
 			Queue(handler, early);
 			Queue(handler, late);
-			EngineLoop.RunFrame();
+			Queue(handler, waiting);
+			RunUntil(() => RestMonitor.Instance.count == 1);
 			late.Cancel();
-			RunUntil(() => handled == 2);
+			waiting.Cancel();
+			RunUntil(() => handled == 3);
 
 			Assert.True(early.WasCanceled());
 			Assert.False(early.WasSuccessful());
 			Assert.DoesNotContain(requests, r => r.Contains("early"));
 			Assert.True(late.WasCanceled());
+			Assert.False(late.WasSuccessful() || waiting.WasSuccessful());
 			List<RestRequestData> records = new List<RestRequestData>();
 			RestMonitor.Instance.GetRequests(records);
-			Assert.Equal("Request aborted", records[0].responseError);
+			Assert.Equal(new string[] { "HTTP/1.1 404 Not Found", "Request aborted" }, records.Select(r => r.responseError));
+			Assert.Equal(2, requests.Count);
 		}
 
 		[Fact]
