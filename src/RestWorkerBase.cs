@@ -331,53 +331,51 @@ namespace LANNOLIX.NetworkSystem
 		/// </summary>
 		public string ToStringReadable()
 		{
-			UnityWebRequest lcl_www = this.www;
-
 			StringBuilder response = new StringBuilder();
 
 			// Display Request Header.
 			response.AppendFormat("[RequestHeader]");
-			if (lcl_www.GetRequestHeader("Accept") != "")
+			if (www.GetRequestHeader("Accept") != "")
 			{
-				response.AppendFormat("{0}[Accept] = {1}", Environment.NewLine, lcl_www.GetRequestHeader("Accept"));
+				response.AppendFormat("{0}[Accept] = {1}", Environment.NewLine, www.GetRequestHeader("Accept"));
 			}
 
-			if (lcl_www.GetRequestHeader("Content-Type") != "")
+			if (www.GetRequestHeader("Content-Type") != "")
 			{
-				response.AppendFormat("{0}[Content-Type] = {1}", Environment.NewLine, lcl_www.GetRequestHeader("Content-Type"));
+				response.AppendFormat("{0}[Content-Type] = {1}", Environment.NewLine, www.GetRequestHeader("Content-Type"));
 			}
 
-			if (lcl_www.GetRequestHeader("X-FBS-MessageId") != "")
+			if (www.GetRequestHeader("X-FBS-MessageId") != "")
 			{
-				response.AppendFormat("{0}[X-FBS-MessageId] = {1}", Environment.NewLine, lcl_www.GetRequestHeader("X-FBS-MessageId"));
+				response.AppendFormat("{0}[X-FBS-MessageId] = {1}", Environment.NewLine, www.GetRequestHeader("X-FBS-MessageId"));
 			}
 
-			if (lcl_www.GetRequestHeader("Host") != "")
+			if (www.GetRequestHeader("Host") != "")
 			{
-				response.AppendFormat("{0}[Host] = {1}", Environment.NewLine, lcl_www.GetRequestHeader("Host"));
+				response.AppendFormat("{0}[Host] = {1}", Environment.NewLine, www.GetRequestHeader("Host"));
 			}
-			if (lcl_www.GetRequestHeader("Content-Length") != "")
+			if (www.GetRequestHeader("Content-Length") != "")
 			{
-				response.AppendFormat("{0}[Content-Length] = {1}", Environment.NewLine, lcl_www.GetRequestHeader("Content-Length"));
+				response.AppendFormat("{0}[Content-Length] = {1}", Environment.NewLine, www.GetRequestHeader("Content-Length"));
 			}
-			if (lcl_www.GetRequestHeader("X-Unity-Version") != "")
+			if (www.GetRequestHeader("X-Unity-Version") != "")
 			{
-				response.AppendFormat("{0}[X-Unity-Version] = {1}", Environment.NewLine, lcl_www.GetRequestHeader("X-Unity-Version"));
+				response.AppendFormat("{0}[X-Unity-Version] = {1}", Environment.NewLine, www.GetRequestHeader("X-Unity-Version"));
 			}
-			if (lcl_www.GetRequestHeader("Accept-Encoding") != "")
+			if (www.GetRequestHeader("Accept-Encoding") != "")
 			{
-				response.AppendFormat("{0}[Accept-Encoding] = {1}", Environment.NewLine, lcl_www.GetRequestHeader("Accept-Encoding"));
+				response.AppendFormat("{0}[Accept-Encoding] = {1}", Environment.NewLine, www.GetRequestHeader("Accept-Encoding"));
 			}
-			if (lcl_www.GetRequestHeader("User-Agent") != "")
+			if (www.GetRequestHeader("User-Agent") != "")
 			{
-				response.AppendFormat("{0}[User-Agent] = {1}", Environment.NewLine, lcl_www.GetRequestHeader("User-Agent"));
+				response.AppendFormat("{0}[User-Agent] = {1}", Environment.NewLine, www.GetRequestHeader("User-Agent"));
 			}
 
-			response.AppendFormat("{0}[URI] = {1}", Environment.NewLine, lcl_www.url);
+			response.AppendFormat("{0}[URI] = {1}", Environment.NewLine, www.url);
 
-			if (lcl_www.uploadHandler != null && lcl_www.uploadHandler.data != null)
+			if (www.uploadHandler != null && www.uploadHandler.data != null)
 			{
-				response.AppendFormat("{0}[RequestData] = {1}", Environment.NewLine, System.Text.Encoding.UTF8.GetString(lcl_www.uploadHandler.data));
+				response.AppendFormat("{0}[RequestData] = {1}", Environment.NewLine, System.Text.Encoding.UTF8.GetString(www.uploadHandler.data));
 			}
 
 			// A responseCode of 0 means no response was received, so the response part is left
@@ -391,28 +389,28 @@ namespace LANNOLIX.NetworkSystem
 			// Append response code.
 			response.AppendFormat("{0}[ResponseHeader]", Environment.NewLine);
 			// Display returned headers.
-			foreach (string sKey in lcl_www.GetResponseHeaders().Keys)
+			foreach (string sKey in www.GetResponseHeaders().Keys)
 			{
-				response.AppendFormat("{0}[{1}] = {2}", Environment.NewLine, sKey, lcl_www.GetResponseHeader(sKey));
+				response.AppendFormat("{0}[{1}] = {2}", Environment.NewLine, sKey, www.GetResponseHeader(sKey));
 			}
 
 			response.AppendFormat("{0}[ResponseCode] = {1}", Environment.NewLine, this.www.responseCode);
 
 			response.AppendFormat("{0}[Status] = {1}", Environment.NewLine, this.hasError ? "Fail" : "Success");
 
-			if (lcl_www.error != null)
+			if (www.error != null)
 			{
-				response.AppendFormat("{0}[Error] = {1}", Environment.NewLine, lcl_www.error.ToString());
+				response.AppendFormat("{0}[Error] = {1}", Environment.NewLine, www.error);
 			}
 
-			if (lcl_www.downloadHandler != null && lcl_www.downloadHandler.data != null)
+			if (www.downloadHandler != null && www.downloadHandler.data != null)
 			{
-				response.AppendFormat("{0}[ResponseData] = {1}", Environment.NewLine, System.Text.Encoding.UTF8.GetString(lcl_www.downloadHandler.data));
+				response.AppendFormat("{0}[ResponseData] = {1}", Environment.NewLine, System.Text.Encoding.UTF8.GetString(www.downloadHandler.data));
 			}
 
-			if (lcl_www.downloadHandler != null && lcl_www.downloadHandler.text != null)
+			if (www.downloadHandler != null && www.downloadHandler.text != null)
 			{
-				response.AppendFormat("{0}[ResponseText] = {1}", Environment.NewLine, lcl_www.downloadHandler.text);
+				response.AppendFormat("{0}[ResponseText] = {1}", Environment.NewLine, www.downloadHandler.text);
 			}
 
 			return response.ToString();
