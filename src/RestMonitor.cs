@@ -48,7 +48,7 @@ namespace LANNOLIX.NetworkSystem
 			{
 				// Full when either limit is reached. The defaults are 2048 entries or 524288 bytes
 				// (512 * 1024) of summed sizeOf.
-				return count >= maxCount || !(byteSize < maxBytes);
+				return count >= maxCount || byteSize >= maxBytes;
 			}
 		}
 
