@@ -24,7 +24,7 @@ namespace LANNOLIX.NetworkSystem
 
 		public IEnumerator QueueWorker(RestWorkerBase worker)
 		{
-			//	Adds the worker to the queue and wait for to be at the front of the queue or the max number of concurrent workers became less then max.
+			//	Adds the worker to the queue and waits for it to be at the front of the queue and for fewer than the max number of workers to be active.
 			workersQueue.Add(worker);
 
 			//	Hook up queue progress updates
